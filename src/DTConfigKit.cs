@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Windows;
-using System.Windows.Controls;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
@@ -236,7 +235,7 @@ namespace Com.Apple.DTConfigKit
 		{
 			// Fills defaults from the embedded template plist. The passphrase flag is then forced
 			// off, whatever the template held.
-			IDictionary<object, object> coreDictionary = ExchangePayload.GetResourcePlistNamed(ExchangePayload.TemplatePlistName);
+			IDictionary<object, object> coreDictionary = GetResourcePlistNamed(ExchangePayload.TemplatePlistName);
 			InitializeWithDictionary(coreDictionary);
 			this.IncludeIdentityPassphrase = false;
 		}

@@ -235,7 +235,7 @@ namespace Com.Apple.DTConfigKit
 		public PasswordPayload()
 		{
 			// A new payload starts from the embedded template plist rather than from empty values.
-			IDictionary<Object, Object> dictionaryFromFile = Payload.GetResourcePlistNamed(TemplatePlistName);
+			IDictionary<Object, Object> dictionaryFromFile = GetResourcePlistNamed(TemplatePlistName);
 			this.InitializeWithDictionary(dictionaryFromFile);
 		}
 		

@@ -387,7 +387,7 @@ namespace Com.Apple.DTConfigKit
 		#region Init
 		public WirelessPayload()
 		{
-			IDictionary<Object, Object> dictionaryFromFile = Payload.GetResourcePlistNamed(TemplatePlistName);
+			IDictionary<Object, Object> dictionaryFromFile = GetResourcePlistNamed(TemplatePlistName);
 			this.InitializeWithDictionary(dictionaryFromFile);
 		}
 		
