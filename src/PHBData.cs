@@ -121,7 +121,7 @@ namespace Com.Apple.DTConfigKit {
           var stream = assembly.GetManifestResourceStream(name);
           if(stream.Length > 0) {
             byte[] bytes = new byte[stream.Length];
-            stream.Read(bytes, 0, (int)stream.Length - 1);
+            stream.Read(bytes, 0, (int)stream.Length);
             if(bytes.Length > 0) {
               dict = CFConverter.ManagedPropertyListFromXMLData(bytes);
             }
