@@ -1226,10 +1226,14 @@ namespace Com.Apple.DTConfigKit {
 		}
 		
 		public IDocument CreateFromTemplate() {
-			return null;
+			return new ConfigurationProfile();
 		}
 		
 		public void Load(Uri documentUri) {
+			IDictionary<object, object> d = CFConverter.ManagedPropertyListFromXMLData(File.ReadAllBytes(documentUri.LocalPath));
+			UUID = new Guid(StringForKey(d, kPayloadUUID, UUID.ToString()));
+			InitializeWithDictionary(d);
+			FileUri = documentUri;
 		}
 	
 		public void Save() {
@@ -1327,7 +1331,7 @@ namespace Com.Apple.DTConfigKit {
             clonedProfile.Identifier = RemoveLastNumberFromIdentifier(clonedProfile.Identifier);
             clonedProfile.generateUUID();
 
-            foreach (Payload payload in VPNPayloads)
+            foreach (Payload payload in clonedProfile.VPNPayloads)
             {
                 payload.generateUUID();
             }
