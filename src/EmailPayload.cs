@@ -67,7 +67,7 @@ namespace Com.Apple.DTConfigKit {
         private static int kDefaultIMAPPort = 143;
         private static int kDefaultIMAPOnSSLPort = 993;
         private static int kDefaultPOPPort = 110;
-        private static int kDefaultPOPOnSSLPort = 992;
+        private static int kDefaultPOPOnSSLPort = 995;
         private static int kDefaultSMTPPort = 587;
         private static int kDefaultSMTPOnSSLPort = 587;
 
@@ -407,6 +407,9 @@ namespace Com.Apple.DTConfigKit {
             OutgoingMailServerName = StringForKey(dict, kMCEmailOutgoingServerHostName, "");
             OutgoingMailServerPort = IntForKey(dict, kMCEmailOutgoingServerHostPort, defaultOutPort);
             OutgoingMailUsername = StringForKey(dict, kMCEmailOutgoingServerUserName, "");
+            // This must come before the outgoing password is read, because its setter clears
+            // OutgoingMailPassword.
+            OutgoingPasswordSameAsIncoming = BooleanForKey(dict, kMCEmailOutgoingServerUsesIncomingPassword, false);
             OutgoingMailPassword = StringForKey(dict, kMCEmailOutgoingPassword, "");
             String outAuthType = StringForKey(dict, kMCEmailOutgoingServerAuthentication, kMCEmailServerAuthenticationNone);
             if (outAuthType == kMCEmailServerAuthenticationNone) {
@@ -422,9 +425,6 @@ namespace Com.Apple.DTConfigKit {
             } else {
                 ConfigKitSettings.Log.Warn("I don't know what to do with an outgoing authorization of type: " + outAuthType);
             }
-            // This must stay the last assignment, and it clears the outgoing password read a few
-            // lines above. A loaded payload therefore never keeps OutgoingPassword.
-            OutgoingPasswordSameAsIncoming = BooleanForKey(dict, kMCEmailOutgoingServerUsesIncomingPassword, false);
         }
 
         /// <summary>

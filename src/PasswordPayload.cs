@@ -34,8 +34,8 @@ namespace Com.Apple.DTConfigKit
 		int mDeviceLockGracePeriod = 0;
 
 		/// <summary>
-		/// Returns every policy field except ForcePIN to its unset value; zero here means "not
-		/// written" when serializing.
+		/// Returns every policy field except ForcePIN to its unset value; zero, or -1 for the grace
+		/// period, means "not written" when serializing.
 		/// </summary>
 		void ResetValues()
 		{
@@ -47,7 +47,7 @@ namespace Com.Apple.DTConfigKit
 			MaximumInactivity = 0;
 			MaximumPINAgeInDays = 0;
 			PinHistory = 0;
-			mDeviceLockGracePeriod = 0;
+			mDeviceLockGracePeriod = -1;
 		}
 
 		

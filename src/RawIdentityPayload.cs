@@ -84,6 +84,7 @@ namespace Com.Apple.DTConfigKit
             {
                 UUID = new System.Guid(d[kPayloadUUID].ToString());
             }
+            mIdentityData = ByteArrayForKey(d, kPayloadContent, null);
         }
 		#endregion
 
@@ -94,7 +95,7 @@ namespace Com.Apple.DTConfigKit
         public void InitializeWithCertificate(System.Security.Cryptography.X509Certificates.X509Certificate2 cert)
         {
             Initialize();
-            
+            mIdentityData = cert.Export(X509ContentType.Pkcs12);
         }
 
 
@@ -141,10 +142,15 @@ namespace Com.Apple.DTConfigKit
             // The type is added without a removal check, so the base dictionary must not already
             // contain kPayloadType.
             d.Add(kPayloadType, kRawIdentityPayloadType);
-
+            if (mIdentityData != null)
+            {
+                d.Add(kPayloadContent, mIdentityData);
+            }
             
             return d;
         }
+
+        byte[] mIdentityData;
 
         /// <summary>
         /// Gets the suffix to append to the dictionary UUID.

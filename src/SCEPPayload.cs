@@ -262,6 +262,7 @@ namespace Com.Apple.DTConfigKit
             }
             set
             {
+                this.validateRetries(ref value);
                 this.CheckPropertyChanged<Int32>("Retries", ref this.mRetries, ref value);
             }
         }
@@ -278,6 +279,7 @@ namespace Com.Apple.DTConfigKit
             }
             set
             {
+                this.validateRetryDelay(ref value);
                 this.CheckPropertyChanged<Int32>("RetryDelay", ref this.mRetryDelay, ref value);
             }
         }

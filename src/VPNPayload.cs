@@ -34,7 +34,6 @@ namespace Com.Apple.DTConfigKit
             base.InitializeWithDictionary(dict);
             this.VPNConnectionName = this.StringForKey(dict, "UserDefinedName", "");
             this.NetOverridePrimary = false;
-            this.DisplayDescription = this.StringForKey(dict, "DisplayDescription", "");
             this.VPNSubtype = this.StringForKey(dict, "VPNSubtype", "");
 
             IDictionary<object, object> ipv4Dict;

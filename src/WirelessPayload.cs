@@ -481,8 +481,8 @@ namespace Com.Apple.DTConfigKit
 
         /// <summary>
         /// Builds the payload dictionary. Optional strings and lists are written only when
-        /// non-empty, but the three PAC flags are always written, even when EAP-FAST is not
-        /// accepted.
+        /// non-empty, but the three PAC flags and the trust exception flag are always written, even
+        /// when EAP-FAST is not accepted.
         /// </summary>
         public IDictionary<object,object> ToDictionary()
         {
@@ -516,6 +516,7 @@ namespace Com.Apple.DTConfigKit
             d.Add(PHBWirelessEAPContent_EAPFASTUsePACKey, this.EAPFastUsePAC);
             d.Add(PHBWirelessEAPContent_EAPFASTProvisionPACKey, this.EAPFastProvisionPAC);
             d.Add(PHBWirelessEAPContent_EAPFASTProvisionPACAnonymouslyKey, this.EAPFastProvisionPACAnonymously);
+            d.Add(PHBWirelessEAPContent_TLSAllowTrustExceptionsKey, this.TLSAllowTrustExceptions);
 
             // Throws NullReferenceException if the UUID list was set to null, unlike the
             // null-checked server list below.
