@@ -351,7 +351,7 @@ namespace Com.Apple.DTConfigKit {
             {
                 IDictionary<object, object> consent = new Dictionary<object, object>();
                 consent = (Dictionary<object, object>)d[kPayloadConsentText];
-                this.ConsentText = (string)consent[kPayloadConsentTextDefaultLocale];
+                this.ConsentText = PropertyNotificationBase.StringForKey(consent, kPayloadConsentTextDefaultLocale, string.Empty);
             }
             else
             {
@@ -422,6 +422,9 @@ namespace Com.Apple.DTConfigKit {
 
         public override IDictionary<object, object> ToDictionary()
         {
+            // Rebuilding the removal password payload and the payload identifiers below fires the
+            // change handlers; serializing is no unsaved change, so the flag is put back.
+            bool wasDirty = IsDirty;
             PasswordProtectionPayloads.Clear();
 			IDictionary<object, object> d = base.ToDictionary ();
 
@@ -493,6 +496,7 @@ namespace Com.Apple.DTConfigKit {
 
             d.Add(kPayloadType, kPayloadTypeConfiguration);
             d.Add(kPayloadContent, addedPayloads);
+            IsDirty = wasDirty;
             return d;
         }
 
@@ -1158,12 +1162,16 @@ namespace Com.Apple.DTConfigKit {
                 String certificate_dir = base_dir + System.IO.Path.DirectorySeparatorChar + "Configuration Profiles";
                 String savePath = certificate_dir + System.IO.Path.DirectorySeparatorChar + UUID.ToString() + ".mobileconfig";
 
+                System.IO.Directory.CreateDirectory(certificate_dir);
                 FileStream fs = new FileStream(savePath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
 
                 try
                 {
                     fs.Write(signedPropertyList, 0, signedPropertyList.Length);
+                    fs.Flush();
+                    fileUri = new Uri(savePath);
+                    IsSigned = true;
                 }
                 catch (Exception e)
                 {
@@ -1180,7 +1188,6 @@ namespace Com.Apple.DTConfigKit {
                 {
                     fs.Close();
                 }
-                IsSigned = true;
             }
         }
         
@@ -1255,10 +1262,14 @@ namespace Com.Apple.DTConfigKit {
                 String s = PropertyListRepresentation;
                 FileStream fs = new FileStream(savePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
                 StreamWriter sw = new StreamWriter(fs);
-                sw.Write(s);
-
-
-                sw.Close();
+                try
+                {
+                    sw.Write(s);
+                }
+                finally
+                {
+                    sw.Close();
+                }
 
                 fileUri = new Uri(savePath);
 
@@ -1299,8 +1310,14 @@ namespace Com.Apple.DTConfigKit {
                 String s = PropertyListRepresentation;
                 FileStream fs = new FileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
                 StreamWriter sw = new StreamWriter(fs);
-                sw.Write(s);
-                sw.Close();
+                try
+                {
+                    sw.Write(s);
+                }
+                finally
+                {
+                    sw.Close();
+                }
             }
             
 		}

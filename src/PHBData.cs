@@ -118,12 +118,13 @@ namespace Com.Apple.DTConfigKit {
         var assembly = Assembly.GetAssembly(typeof(PHBData));
         var names = assembly.GetManifestResourceNames();
         if(names.Contains(name)) {
-          var stream = assembly.GetManifestResourceStream(name);
-          if(stream.Length > 0) {
-            byte[] bytes = new byte[stream.Length];
-            stream.Read(bytes, 0, (int)stream.Length);
-            if(bytes.Length > 0) {
-              dict = CFConverter.ManagedPropertyListFromXMLData(bytes);
+          using(var stream = assembly.GetManifestResourceStream(name)) {
+            if(stream.Length > 0) {
+              byte[] bytes = new byte[stream.Length];
+              stream.Read(bytes, 0, (int)stream.Length);
+              if(bytes.Length > 0) {
+                dict = CFConverter.ManagedPropertyListFromXMLData(bytes);
+              }
             }
           }
         }

@@ -269,7 +269,10 @@ namespace Com.Apple.DTConfigKit {
     /// where those won, and keeps the same UUID.
     /// </summary>
     public virtual object Clone() {
-      return new Payload(this.ToDictionary());
+      IDictionary<object, object> d = this.ToDictionary();
+      Payload clone = new Payload(d);
+      clone.InitializeWithDictionary(d);
+      return clone;
     }
 
     #endregion

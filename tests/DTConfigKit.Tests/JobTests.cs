@@ -88,8 +88,10 @@ public class JobTests
     [Fact]
     public void Job04_SignProfile()
     {
+        // On first use, before any Save made the profiles folder.
+        var folder = Path.Combine(DataHome, "Apple Computer", "MobileDevice", "Configuration Profiles");
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
         var profile = Profile();
-        profile.Save();
         var plist = profile.PropertyListRepresentation;
         profile.SignWithCertificateCollectionAndSave(new X509Certificate2Collection(Identity()));
         Assert.True(profile.IsSigned);
@@ -146,6 +148,11 @@ public class JobTests
         Assert.Equal(vpnUUID, profile.VPNPayloads.Single().UUID);
         Assert.NotEqual(vpnUUID, clone.VPNPayloads.Single().UUID);
         Assert.True(clone.IsDirty);
+
+        var payload = new Payload { DisplayName = "Net", DisplayDescription = "Wi-Fi", Identifier = "com.example.net", VersionNumber = 2 };
+        var copy = (Payload)payload.Clone();
+        Assert.Equal(new object[] { "Net", "Wi-Fi", "com.example.net", 2 },
+            new object[] { copy.DisplayName, copy.DisplayDescription, copy.Identifier, copy.VersionNumber });
     }
 
     [Fact]
@@ -167,6 +174,9 @@ public class JobTests
         Assert.Equal(ProfileAutoRemovableType.ProfileAutoRemovable_OnDate, reopened.ProfileAutoRemovableType);
         Assert.Equal(date, reopened.ProfileAutoRemovalDate);
         Assert.Equal("Agree?", reopened.ConsentText);
+
+        var english = new ConfigurationProfile(Read(profile.PropertyListRepresentation.Replace("<key>default</key>", "<key>en</key>")));
+        Assert.Equal("", english.ConsentText);
     }
 
     [Fact]
