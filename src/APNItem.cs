@@ -195,21 +195,21 @@ namespace Com.Apple.DTConfigKit
 			str += "\n\tAPN:";
 			str += "\n\t\tName: " + APNName;
 			str += "\n\t\tUsername: " + APNUsername;
-			str += "\n\t\tPassword: " + APNPassword;
+			str += "\n\t\tPassword: " + (String.IsNullOrEmpty(APNPassword) ? "" : "********");
 			
 			return str;
 		}
 		
 		/// <summary>
-		/// Fields are assigned directly, so no setters, validation or change notifications run for
-		/// the copied values.
+		/// Name, username and password go through their setters, so the copy's InvalidPropertyNames
+		/// matches its values; the proxy fields are assigned directly.
 		/// </summary>
 		public object Clone()
 		{
 			var apnItem = new APNItem();
-			apnItem.apnName = (string)this.apnName.Clone();
-			apnItem.apnUsername = (string)this.apnUsername.Clone();
-			apnItem.apnPassword = (string)this.apnPassword.Clone();
+			apnItem.APNName = (string)this.apnName.Clone();
+			apnItem.APNUsername = (string)this.apnUsername.Clone();
+			apnItem.APNPassword = (string)this.apnPassword.Clone();
 			apnItem.mProxyServer = this.mProxyServer;
 			apnItem.mProxyPort = this.mProxyPort;
 			return apnItem;

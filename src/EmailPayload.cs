@@ -195,7 +195,7 @@ namespace Com.Apple.DTConfigKit {
         public EmailAuthenticationType IncomingMailAuthenticationType {
             get { return incomingMailAuthenticationType; }
             set {
-                CheckPropertyChanged<EmailAuthenticationType>("incomingMailAuthenticationType", ref this.incomingMailAuthenticationType, ref value);
+                CheckPropertyChanged<EmailAuthenticationType>("IncomingMailAuthenticationType", ref this.incomingMailAuthenticationType, ref value);
             }
         }
 

@@ -421,11 +421,12 @@ namespace Com.Apple.DTConfigKit {
 
     public void InitializeWithDictionary(IDictionary<object, object> d) {
       base.InitializeWithDictionary(d);
-      // A missing certificate UUID leaves the field at Guid.Empty and the name is never added to
-      // InvalidPropertyNames.
+      // A missing certificate UUID sets Guid.Empty, which the validator lists as invalid.
       string identityCertificateUUID = StringForKey(d, kMCMDMIdentityCertificateUUIDKey, "").ToUpper();
       if(identityCertificateUUID.Length > 0) {
         this.IdentityCertificateUUID = new Guid(identityCertificateUUID);
+      } else {
+        this.IdentityCertificateUUID = Guid.Empty;
       }
       this.Topic = StringForKey(d, kMCMDMTopicKey, "");
       this.ServerURL = StringForKey(d, kMCMDMServerURLKey, "");
@@ -447,9 +448,8 @@ namespace Com.Apple.DTConfigKit {
       d.Add(kPayloadType, kMobileDeviceManagementPayloadType);
       Guid identityCerticateUUID = this.IdentityCertificateUUID;
 
-      // A Guid's string always has 36 characters, so this key is always written, even for
-      // Guid.Empty.
-      if(identityCerticateUUID.ToString().Length > 0) {
+      // An unset (Guid.Empty) certificate UUID is left out.
+      if(identityCerticateUUID != Guid.Empty) {
         d.Add(kMCMDMIdentityCertificateUUIDKey, IdentityCertificateUUID.ToString().ToUpper());
       }
       // Topic, ServerURL and CheckInURL are null until set, and Length would then throw; empty

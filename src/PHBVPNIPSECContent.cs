@@ -148,9 +148,9 @@ namespace Com.Apple.DTConfigKit
 				}
 			}
 			
-			string authMethod = d[kAuthenticationMethodKey].ToString ();
+			string authMethod = StringForKey(d, kAuthenticationMethodKey, "");
 			// The stored method value is the same text as the key name "SharedSecret". Any value
-			// other than these two leaves the type unchanged.
+			// other than these two, or none, leaves the type unchanged.
 			if (authMethod == kSharedSecretKey) {
 				MachineAuthenticationType = VPNMachineAuthenticationType.VPNSharedSecretType;
 			} else if (authMethod == "Certificate") {
@@ -345,10 +345,10 @@ namespace Com.Apple.DTConfigKit
 			string s = base.ToString();
 			s += "\n\tRemote Address: " + remoteAddress;
 			s += "\n\tAuth Name: " + authName;
-			s += "\n\tAuth Password: " + authPassword;
+			s += "\n\tAuth Password: " + (String.IsNullOrEmpty(authPassword) ? "" : "********");
 			s += "\n\tCertificateUUID: " + certificateUUID;
 			s += "\n\tLocal Identifier: " + localIdentifier;
-			s += "\n\tShared Secret: " + sharedSecret;
+			s += "\n\tShared Secret: " + (String.IsNullOrEmpty(sharedSecret) ? "" : "********");
 			s += "\n\tHybrid Authentication: " + useHybridAuthentication.ToString();
 			s += "\n\tPrompt for PIN: " + promptForPIN.ToString();
 			return s;

@@ -182,7 +182,7 @@ namespace Com.Apple.DTConfigKit
 			string s = base.ToString();
 			s += "\n\tRemote Address: " + remoteAddress;
 			s += "\n\tAuth Name: " + authName;
-			s += "\n\tAuth Password: " + authPassword;
+			s += "\n\tAuth Password: " + (String.IsNullOrEmpty(authPassword) ? "" : "********");
 			return s;
 		}
 		

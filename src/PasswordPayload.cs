@@ -63,9 +63,7 @@ namespace Com.Apple.DTConfigKit
 			}
 			set
 			{
-				// The change notification uses the name "ForcePin", which differs in case from the
-				// property name.
-				CheckPropertyChanged<bool>("ForcePin", ref this.forcePIN, ref value);
+				CheckPropertyChanged<bool>("ForcePIN", ref this.forcePIN, ref value);
 				// Turning the PIN off clears every other rule, so stale limits are never kept.
 				// Turning it on enables simple passcodes by default.
 				if (!forcePIN)

@@ -208,7 +208,7 @@ namespace Com.Apple.DTConfigKit
             this.SafariEnableAutofill = BooleanForKey(d, kApplicationAccessSafariAutofill, true);
             this.SafariEnableFraudWarning = BooleanForKey(d, kApplicationAccessSafariFraudWarning, false);
             this.SafariEnableJavaScript = BooleanForKey(d, kApplicationAccessSafariJavaScript, true);
-            this.SafariEnablePopupBlock = BooleanForKey(d, kApplicationAccessSafariPopupBlock, true);
+            this.SafariEnablePopupBlock = !BooleanForKey(d, kApplicationAccessSafariPopupBlock, true);
             // Cookies are stored as a plain integer and cast to the enum. A missing key gives 2,
             // and the cast does not check the value.
             this.SafariAcceptCookies = (SafariAcceptCookiesType)IntForKey(d, kApplicationAccessSafariAcceptCookies, 2);
@@ -278,14 +278,14 @@ namespace Com.Apple.DTConfigKit
 
             // Safari settings are written only while Safari is allowed. When reading back a
             // dictionary without them, they take their defaults (autofill true, fraud warning
-            // false, JavaScript true, popups true, cookies 2). Equals therefore ignores Safari
+            // false, JavaScript true, pop-ups allowed, cookies 2). Equals therefore ignores Safari
             // settings whenever Safari is off.
             if (AllowSafari)
             {
                  d.Add(kApplicationAccessSafariAutofill, SafariEnableAutofill);
                  d.Add(kApplicationAccessSafariFraudWarning, SafariEnableFraudWarning);
                  d.Add(kApplicationAccessSafariJavaScript, SafariEnableJavaScript);
-                 d.Add(kApplicationAccessSafariPopupBlock, SafariEnablePopupBlock);
+                 d.Add(kApplicationAccessSafariPopupBlock, !SafariEnablePopupBlock);
                  d.Add(kApplicationAccessSafariAcceptCookies, (int)SafariAcceptCookies);
            }            
            
@@ -666,7 +666,7 @@ namespace Com.Apple.DTConfigKit
             }
             set
             {
-                CheckPropertyChanged<bool>("allowGlobalBackgroundFetchWhenRoaming", ref allowGlobalBackgroundFetchWhenRoaming, ref value);
+                CheckPropertyChanged<bool>("AllowGlobalBackgroundFetchWhenRoaming", ref allowGlobalBackgroundFetchWhenRoaming, ref value);
             }
         }
 

@@ -650,8 +650,7 @@ namespace Com.Apple.DTConfigKit
         }
 
         /// <summary>
-        /// An empty subject is valid but leaves any earlier "Subject" entry in
-        /// InvalidPropertyNames; only a non-empty parseable subject clears it.
+        /// An empty subject is valid; only a non-empty subject that does not parse is invalid.
         /// </summary>
         private bool validateSubject(ref string value)
         {
@@ -672,6 +671,7 @@ namespace Com.Apple.DTConfigKit
                     return (false);
                 }
             }
+            InvalidPropertyNames.Remove("Subject");
             return (true);
         }
 

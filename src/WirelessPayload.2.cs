@@ -684,8 +684,8 @@ namespace Com.Apple.DTConfigKit
 			retString += "\n\t\tServer: " + this.proxyServer;
 			retString += "\n\t\tServer Port: " + this.proxyServerPort.ToString();
 			retString += "\n\t\tUsername: " + this.proxyUsername;
-			// The proxy password appears in plain text in this string.
-			retString += "\n\t\tPassword: " + this.proxyPassword;
+			// The proxy password is masked in this string.
+			retString += "\n\t\tPassword: " + (String.IsNullOrEmpty(this.proxyPassword) ? "" : "********");
 			retString += "\n\t\tPAC URL: " + this.proxyPACURL;
 			return retString;
 		}

@@ -82,12 +82,11 @@ namespace Com.Apple.DTConfigKit
             this.EAPFastProvisionPAC = false;
             this.EAPFastProvisionPACAnonymously = false;
 
-            // Only the server list is watched in this constructor; edits to
-            // TLSTrustedCertificateUUIDs on a new instance do not mark the profile dirty.
             this.TLSTrustedServerNames = new ObservableCollection<TrustedServerNamesHelper>();
             this.TLSTrustedServerNames.CollectionChanged += this.payloadCollectionChangedEventHandler;
 
             this.TLSTrustedCertificateUUIDs = new ObservableCollection<string>();
+            this.TLSTrustedCertificateUUIDs.CollectionChanged += this.payloadCollectionChangedEventHandler;
 
             PropertyChanged += this.payloadChangedEventHandler;
         }

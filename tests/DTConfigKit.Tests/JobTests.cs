@@ -201,16 +201,18 @@ public class JobTests
     public void Job10_Restrictions()
     {
         var profile = Profile();
-        var restrictions = new RestrictionPayload { AllowCamera = false, SafariEnableJavaScript = false,
+        var restrictions = new RestrictionPayload { AllowCamera = false, SafariEnableJavaScript = false, SafariEnablePopupBlock = true,
             SafariAcceptCookies = SafariAcceptCookiesType.SafariAcceptsCookies_WhenVisited,
             ParentalControlsRegion = ParentalControlsRegionType.ParentalControlsRegion_JP };
         restrictions.AllowedMovieRatings = 300;
         profile.RestrictionPayload = restrictions;
         Assert.Equal("jp", Written(profile, "com.apple.applicationaccess")["ratingRegion"]);
+        Assert.Equal(false, Written(profile, "com.apple.applicationaccess")["safariAllowPopups"]);
 
         var reopened = Reopen(profile).RestrictionPayload;
         Assert.False(reopened.AllowVideoConferencing);
         Assert.False(reopened.SafariEnableJavaScript);
+        Assert.True(reopened.SafariEnablePopupBlock);
         Assert.Equal(SafariAcceptCookiesType.SafariAcceptsCookies_WhenVisited, reopened.SafariAcceptCookies);
         Assert.Equal(ParentalControlsRegionType.ParentalControlsRegion_JP, reopened.ParentalControlsRegion);
         Assert.Equal(300, reopened.AllowedMovieRatings);
@@ -223,7 +225,7 @@ public class JobTests
         var root = CertificatePayload.CreateWithCertificate(Root());
         var enterprise = new WirelessPayload { ServiceSetIdentifier = "Corp",
             EncryptionType = WirelessEncryptionType.WirelessEncryptionWPAEnterpriseType, IdentityCertificateUUID = root.UUID,
-            ProxyType = WirelessProxyType.WirelessProxyManual, ProxyServer = "proxy.example.com", ProxyServerPort = 8080 };
+            ProxyType = WirelessProxyType.WirelessProxyManual, ProxyServer = "proxy.example.com", ProxyServerPort = 8080, ProxyPassword = "proxy-secret" };
         enterprise.EAPContent.AcceptPEAP = true;
         enterprise.EAPContent.AcceptTTLS = true;
         enterprise.EAPContent.Username = "jdoe";
@@ -251,6 +253,12 @@ public class JobTests
         Assert.Equal(8080, reopened[0].ProxyServerPort);
         Assert.Equal(WirelessEncryptionType.WirelessEncryptionWPAType, reopened[1].EncryptionType);
         Assert.Equal("wifi-secret", reopened[1].Password);
+        Assert.DoesNotContain("proxy-secret", profile.ToString());
+
+        enterprise.EAPContent = new WirelessEAPContent();
+        profile.IsDirty = false;
+        enterprise.EAPContent.TLSTrustedCertificateUUIDs.Add(root.UUID.ToString());
+        Assert.True(profile.IsDirty);
     }
 
     [Fact]
@@ -260,6 +268,7 @@ public class JobTests
         var l2tp = new VPNPayload { VPNConnectionName = "Office" };
         l2tp.PPPContent.RemoteAddress = "vpn.example.com";
         l2tp.PPPContent.AuthName = "jdoe";
+        l2tp.PPPContent.AuthPassword = "ppp-secret";
         l2tp.IPSecContent.MachineAuthenticationType = VPNMachineAuthenticationType.VPNSharedSecretType;
         l2tp.IPSecContent.SharedSecret = "s3cret";
         l2tp.IPSecContent.LocalIdentifier = "group";
@@ -269,6 +278,7 @@ public class JobTests
         var ipsec = new VPNPayload { VPNConnectionName = "Cisco", VPNType = VPNType.VPNTypeCiscoType };
         var certificateUUID = Guid.NewGuid();
         ipsec.IPSecContent.RemoteAddress = "ipsec.example.com";
+        ipsec.IPSecContent.AuthPassword = "xauth-secret";
         ipsec.IPSecContent.MachineAuthenticationType = VPNMachineAuthenticationType.VPNCertificateType;
         ipsec.IPSecContent.CertificateUUID = certificateUUID;
         ipsec.IPSecContent.EnableVPNOnDemand = true;
@@ -296,6 +306,13 @@ public class JobTests
         Assert.Equal(VPNType.VPNTypeJuniperSSLType, reopened[2].VPNType);
         Assert.Equal("ssl.example.com", reopened[2].JuniperSSLContent.RemoteAddress);
         Assert.Equal("staff", reopened[2].JuniperSSLContent.Realm);
+        var text = profile.ToString();
+        Assert.DoesNotContain("s3cret", text);
+        Assert.DoesNotContain("-secret", text);
+
+        var noMethod = new VPNPayload(new Dictionary<object, object> { { "VPNType", "IPSec" },
+            { "IPSec", new Dictionary<object, object> { { "RemoteAddress", "ipsec.example.com" } } } });
+        Assert.Equal("ipsec.example.com", noMethod.IPSecContent.RemoteAddress);
     }
 
     [Fact]
@@ -472,7 +489,7 @@ public class JobTests
         var apn = new APNPayload();
         apn.MainItem.APNName = "internet";
         apn.MainItem.APNUsername = "user";
-        apn.MainItem.APNPassword = "pw";
+        apn.MainItem.APNPassword = "apn-secret";
         apn.MainItem.ProxyServer = "proxy.example.com";
         apn.MainItem.ProxyPort = 8080;
         profile.APNPayload = apn;
@@ -480,9 +497,11 @@ public class JobTests
         var reopened = Reopen(profile).APNPayload.MainItem;
         Assert.Equal("internet", reopened.APNName);
         Assert.Equal("user", reopened.APNUsername);
-        Assert.Equal("pw", reopened.APNPassword);
+        Assert.Equal("apn-secret", reopened.APNPassword);
         Assert.Equal("proxy.example.com", reopened.ProxyServer);
         Assert.Equal(8080, reopened.ProxyPort);
+        Assert.Empty(((APNItem)reopened.Clone()).InvalidPropertyNames);
+        Assert.DoesNotContain("apn-secret", profile.ToString());
     }
 
     [Fact]
@@ -503,6 +522,7 @@ public class JobTests
         Assert.Equal(identity, reopened.IdentityCertificateUUID);
         Assert.Equal("https://mdm.example.com/checkin", reopened.CheckInURL);
         Assert.True(reopened.SignMessages);
+        Assert.Contains("IdentityCertificateUUID", new MobileDeviceManagementPayload().InvalidPropertyNames);
     }
 
     [Fact]
