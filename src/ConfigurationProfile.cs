@@ -120,7 +120,7 @@ namespace Com.Apple.DTConfigKit {
                             CertificatePayload ucpp = (CertificatePayload)anOldPayload;
                             if (ucpp.IsIdentity)
                             {
-                                AllIdentities.Remove((Payload)ucpp);
+                                AllIdentities.Remove(ucpp);
                             }
                             else
                             {
@@ -130,7 +130,7 @@ namespace Com.Apple.DTConfigKit {
 						if(anOldPayload is SCEPPayload)
 						{
 							SCEPPayload scep = (SCEPPayload)anOldPayload;
-							AllIdentities.Remove((Payload)scep);
+							AllIdentities.Remove(scep);
 						}
                     }
 				}
@@ -146,7 +146,7 @@ namespace Com.Apple.DTConfigKit {
                             CertificatePayload newcert = (CertificatePayload)anNewPayload;
                             if(newcert.IsIdentity)
                             {
-                                AllIdentities.Add((Payload)newcert);
+                                AllIdentities.Add(newcert);
                             }
                             else
                             {
@@ -156,7 +156,7 @@ namespace Com.Apple.DTConfigKit {
                         if (anNewPayload is SCEPPayload)
                         {
                             SCEPPayload scep = (SCEPPayload)anNewPayload;
-                            AllIdentities.Add((Payload)scep);
+                            AllIdentities.Add(scep);
                         }
                     }
 
@@ -349,8 +349,7 @@ namespace Com.Apple.DTConfigKit {
             // PayloadConsentText pg17
             if (d.ContainsKey(kPayloadConsentText))
             {
-                IDictionary<object, object> consent = new Dictionary<object, object>();
-                consent = (Dictionary<object, object>)d[kPayloadConsentText];
+                IDictionary<object, object> consent = (Dictionary<object, object>)d[kPayloadConsentText];
                 this.ConsentText = PropertyNotificationBase.StringForKey(consent, kPayloadConsentTextDefaultLocale, string.Empty);
             }
             else
@@ -1395,7 +1394,7 @@ namespace Com.Apple.DTConfigKit {
             {
                 try
                 {
-                    int testing = Convert.ToInt32(lastCharacters);
+                    Convert.ToInt32(lastCharacters);
                     inString = inString.Substring(0, start - 1);
                 }
                 catch (Exception e)
@@ -1424,7 +1423,7 @@ namespace Com.Apple.DTConfigKit {
             {
                 try
                 {
-                    int testing = Convert.ToInt32(lastCharacters);
+                    Convert.ToInt32(lastCharacters);
                     inString = inString.Substring(0, start - 1);
                 }
                 catch (Exception e)

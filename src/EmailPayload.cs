@@ -205,10 +205,8 @@ namespace Com.Apple.DTConfigKit {
             // the current type and SSL setting, even a port the user typed. For example, IMAP with
             // SSL turned on gives 993.
             set {
-                var defaultPort = DefaultIncomingPort(AccountType, IncomingMailUseSSL);
                 CheckPropertyChanged<bool>("IncomingMailUseSSL", ref this.incomingMailUseSSL, ref value);
-                int newPort = DefaultIncomingPort(AccountType, IncomingMailUseSSL);
-                IncomingMailServerPort = newPort;
+                IncomingMailServerPort = DefaultIncomingPort(AccountType, IncomingMailUseSSL);
             }
         }
 
@@ -258,10 +256,8 @@ namespace Com.Apple.DTConfigKit {
         public bool OutgoingMailUseSSL {
             get { return outgoingMailUseSSL; }
             set {
-                DefaultOutgoingPort(OutgoingMailUseSSL);
                 CheckPropertyChanged<bool>("OutgoingMailUseSSL", ref this.outgoingMailUseSSL, ref value);
-                int newPort = DefaultOutgoingPort(OutgoingMailUseSSL);
-                OutgoingMailServerPort = newPort;
+                OutgoingMailServerPort = DefaultOutgoingPort(OutgoingMailUseSSL);
             }
         }
 

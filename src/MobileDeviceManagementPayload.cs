@@ -446,10 +446,9 @@ namespace Com.Apple.DTConfigKit {
       d.Add(kPayloadDescription, "Configures MobileDeviceManagement.");
       if(d.ContainsKey(Payload.kPayloadDisplayName)) d.Remove(Payload.kPayloadDisplayName);
       d.Add(kPayloadType, kMobileDeviceManagementPayloadType);
-      Guid identityCerticateUUID = this.IdentityCertificateUUID;
 
       // An unset (Guid.Empty) certificate UUID is left out.
-      if(identityCerticateUUID != Guid.Empty) {
+      if(IdentityCertificateUUID != Guid.Empty) {
         d.Add(kMCMDMIdentityCertificateUUIDKey, IdentityCertificateUUID.ToString().ToUpper());
       }
       // Topic, ServerURL and CheckInURL are null until set, and Length would then throw; empty

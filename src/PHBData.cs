@@ -103,8 +103,7 @@ namespace Com.Apple.DTConfigKit {
     /// The clone gets a new UUID and copies nothing from this instance.
     /// </summary>
     public object Clone() {
-      var clone = new PHBData();
-      return clone;
+      return new PHBData();
     }
 
     /// <summary>

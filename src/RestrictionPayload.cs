@@ -249,7 +249,7 @@ namespace Com.Apple.DTConfigKit
             d.Add(kPayloadDisplayName, @"Restrictions");
             // The payload type is added without a removal check, so the base dictionary must not
             // already hold kPayloadType.
-            d.Add(kPayloadType, (string)@"com.apple.applicationaccess");
+            d.Add(kPayloadType, @"com.apple.applicationaccess");
 
             // add the application access items
             d.Add(kApplicationAccessAllowUseOfCamera, AllowCamera);

@@ -384,7 +384,7 @@ namespace Com.Apple.DTConfigKit
                         }
                     }
                 }
-                    this.Subject = (string)lSubject;
+                    this.Subject = lSubject;
 
                     if (lScepContent.ContainsKey(kMCSCEPSubjectAltName))
                     {

@@ -187,9 +187,8 @@ namespace Com.Apple.DTConfigKit
 			{
 				// Validation records an invalid entry in InvalidPropertyNames but does not reject
 				// the value, so empty servers are still stored.
-				String val = value;
-				this.validateProxyServer(ref val);
-				CheckPropertyChanged<String>("ProxyServer", ref this.proxyServer, ref val);
+				this.validateProxyServer(ref value);
+				CheckPropertyChanged<String>("ProxyServer", ref this.proxyServer, ref value);
 			}
 		}
 		
@@ -302,9 +301,8 @@ namespace Com.Apple.DTConfigKit
 			{
 				// An empty value or one with trailing whitespace is flagged invalid but still
 				// stored.
-				String val = value;
-				this.validateServiceSetIdentifier(ref val);
-				CheckPropertyChanged<String>("ServiceSetIdentifier", ref this.serviceSetIdentifier, ref val);
+				this.validateServiceSetIdentifier(ref value);
+				CheckPropertyChanged<String>("ServiceSetIdentifier", ref this.serviceSetIdentifier, ref value);
 			}
 		}
 
