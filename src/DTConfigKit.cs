@@ -303,7 +303,7 @@ namespace Com.Apple.DTConfigKit
 			this.Password = StringForKey(coreDictionary, kEASPassword, null);
 			// Defaults to 3 when the key is absent. The int is cast to the enum unchecked, so a
 			// value with no matching member is kept as it is.
-			this.MailDaysToSync = (ExchangeMailDaysToSync)IntForKey(coreDictionary, kEASMailNumberOfPastDaysToSync, 3);
+			this.MailDaysToSync = (ExchangeMailDaysToSync)IntForKey(coreDictionary, kEASMailNumberOfPastDaysToSync, (int)ExchangeMailDaysToSync.Sync_Three_Days);
 			this.UseSSL = BooleanForKey(coreDictionary, kEASUseSSL, false);
 			this.PreventAppSheet = BooleanForKey(coreDictionary, kEASPreventAppSheet, false);
 			this.PreventMove = BooleanForKey(coreDictionary, kEASPreventMove, false);

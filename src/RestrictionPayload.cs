@@ -211,7 +211,7 @@ namespace Com.Apple.DTConfigKit
             this.SafariEnablePopupBlock = !BooleanForKey(d, kApplicationAccessSafariPopupBlock, true);
             // Cookies are stored as a plain integer and cast to the enum. A missing key gives 2,
             // and the cast does not check the value.
-            this.SafariAcceptCookies = (SafariAcceptCookiesType)IntForKey(d, kApplicationAccessSafariAcceptCookies, 2);
+            this.SafariAcceptCookies = (SafariAcceptCookiesType)IntForKey(d, kApplicationAccessSafariAcceptCookies, (int)SafariAcceptCookiesType.SafariAcceptsCookies_Always);
 
             // The region must be set before the three ratings below. The region setter resets all
             // three ratings to 1000, which would erase values read earlier.
