@@ -82,17 +82,17 @@ namespace Com.Apple.DTConfigKit
 						defaultsData = new Dictionary<object, object>();
 					}
 					
-					IList<object> lUrls = null;
+					IList<object> apnList = null;
 					
 					if (defaultsData.ContainsKey(kMCManagedAPNList))
 					{
-						lUrls = (IList<object>)defaultsData[kMCManagedAPNList];
-						foreach (object item in lUrls)
+						apnList = (IList<object>)defaultsData[kMCManagedAPNList];
+						foreach (object item in apnList)
 						{
-							var url = (IDictionary<object, object>)item;
+							var apnDictionary = (IDictionary<object, object>)item;
 
-							var calItem = new APNItem(url);
-							APNItems.Add(calItem);
+							var apnItem = new APNItem(apnDictionary);
+							APNItems.Add(apnItem);
 						}
 					}
 					else
@@ -131,9 +131,9 @@ namespace Com.Apple.DTConfigKit
 			// now iterate our APN items and add them
 			IList<object> aps = new List<object>();
 			
-			foreach (APNItem uri in APNItems)
+			foreach (APNItem apnItem in APNItems)
 			{
-				aps.Add(uri.ToDictionary());
+				aps.Add(apnItem.ToDictionary());
 			}
 			
 			// With no items the DefaultsData key is left out entirely. The domain name is always
@@ -166,10 +166,10 @@ namespace Com.Apple.DTConfigKit
 		{
 			string str = base.ToString();
 			
-			foreach (APNItem aps in APNItems)
+			foreach (APNItem apnItem in APNItems)
 			{
 				str += "\n";
-				str += aps.ToString();
+				str += apnItem.ToString();
 			}
 			
 			return str;

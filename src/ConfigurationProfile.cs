@@ -117,14 +117,14 @@ namespace Com.Apple.DTConfigKit {
 
                         if (anOldPayload is CertificatePayload)
                         {
-                            CertificatePayload ucpp = (CertificatePayload)anOldPayload;
-                            if (ucpp.IsIdentity)
+                            CertificatePayload oldcert = (CertificatePayload)anOldPayload;
+                            if (oldcert.IsIdentity)
                             {
-                                AllIdentities.Remove(ucpp);
+                                AllIdentities.Remove(oldcert);
                             }
                             else
                             {
-                                AllCertificates.Remove(ucpp);
+                                AllCertificates.Remove(oldcert);
                             }
                         }
 						if(anOldPayload is SCEPPayload)
@@ -1158,10 +1158,10 @@ namespace Com.Apple.DTConfigKit {
             {
                 string base_dir = System.Environment.GetFolderPath (Environment.SpecialFolder.LocalApplicationData);
                 base_dir = base_dir + System.IO.Path.DirectorySeparatorChar + "Apple Computer" + System.IO.Path.DirectorySeparatorChar + "MobileDevice";
-                String certificate_dir = base_dir + System.IO.Path.DirectorySeparatorChar + "Configuration Profiles";
-                String savePath = certificate_dir + System.IO.Path.DirectorySeparatorChar + UUID.ToString() + ".mobileconfig";
+                String profiles_dir = base_dir + System.IO.Path.DirectorySeparatorChar + "Configuration Profiles";
+                String savePath = profiles_dir + System.IO.Path.DirectorySeparatorChar + UUID.ToString() + ".mobileconfig";
 
-                System.IO.Directory.CreateDirectory(certificate_dir);
+                System.IO.Directory.CreateDirectory(profiles_dir);
                 FileStream fs = new FileStream(savePath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
 
@@ -1248,10 +1248,10 @@ namespace Com.Apple.DTConfigKit {
                 ConfigKitSettings.Log.Debug("Saving :" + Identifier + UUID);
                 string base_dir = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 base_dir = base_dir + System.IO.Path.DirectorySeparatorChar + "Apple Computer" + System.IO.Path.DirectorySeparatorChar + "MobileDevice";
-                String certificate_dir = base_dir + System.IO.Path.DirectorySeparatorChar + "Configuration Profiles";
-                String savePath = certificate_dir + System.IO.Path.DirectorySeparatorChar + UUID.ToString() + ".mobileconfig";
+                String profiles_dir = base_dir + System.IO.Path.DirectorySeparatorChar + "Configuration Profiles";
+                String savePath = profiles_dir + System.IO.Path.DirectorySeparatorChar + UUID.ToString() + ".mobileconfig";
 
-                System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(certificate_dir);
+                System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(profiles_dir);
 
                 if (!d.Exists)
                 {

@@ -103,12 +103,12 @@ namespace Com.Apple.DTConfigKit
 			// These are the two keys the loading constructor looks for to restore SecurID.
 			if (AuthenticationType == VPNUserAuthenticationType.VPNRSASecurIDType)
 			{
-				List<object> x509 = new List<object>();
-				x509.Add("EAP-RSA");
-				List<object> eap = new List<object>();
-				eap.Add("EAP");
-				d.Add("AuthEAPPlugins", x509);
-				d.Add("AuthProtocol", eap);
+				List<object> eapPlugins = new List<object>();
+				eapPlugins.Add("EAP-RSA");
+				List<object> protocols = new List<object>();
+				protocols.Add("EAP");
+				d.Add("AuthEAPPlugins", eapPlugins);
+				d.Add("AuthProtocol", protocols);
 				d.Add("TokenCard", true);
 			}
 			

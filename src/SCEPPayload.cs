@@ -365,20 +365,20 @@ namespace Com.Apple.DTConfigKit
                         // The subject is a list of lists of [oid, value] pairs; entries with fewer
                         // than two items are skipped, and pairs join as "OID=value" separated by
                         // commas.
-                        foreach (IList<object> item in lSubjectList)
+                        foreach (IList<object> term in lSubjectList)
                         {
-                           foreach (IList<object> item2 in item)
+                           foreach (IList<object> oidAndValue in term)
                             {
 
-                                if (item2.Count > 1)
+                                if (oidAndValue.Count > 1)
                                 {
                                     if (lSubject.Length > 0)
                                     {
                                         lSubject += ",";
                                     }
-                                    lSubject += (string)item2[0];
+                                    lSubject += (string)oidAndValue[0];
                                     lSubject += "=";
-                                    lSubject += (string)item2[1];
+                                    lSubject += (string)oidAndValue[1];
                                 }
                             }
                         }

@@ -696,16 +696,16 @@ namespace Com.Apple.DTConfigKit
         public override bool Equals(object obj)
         {
             // The local payload is serialised even when obj is not a VPNPayload.
-            IDictionary<object, object> rhDict = this.ToDictionary();
-            String rhStr = Com.Apple.CoreFoundation.CFConverter.XMLStringFromManagedPropertyList(rhDict);
+            IDictionary<object, object> thisDict = this.ToDictionary();
+            String thisStr = Com.Apple.CoreFoundation.CFConverter.XMLStringFromManagedPropertyList(thisDict);
 
-            VPNPayload lhs = obj as VPNPayload;
-            if (lhs != null)
+            VPNPayload otherPayload = obj as VPNPayload;
+            if (otherPayload != null)
             {
-                IDictionary<Object, Object> lhDict = lhs.ToDictionary();
-                String lhStr = Com.Apple.CoreFoundation.CFConverter.XMLStringFromManagedPropertyList(lhDict);
+                IDictionary<Object, Object> otherDict = otherPayload.ToDictionary();
+                String otherStr = Com.Apple.CoreFoundation.CFConverter.XMLStringFromManagedPropertyList(otherDict);
 
-                return rhStr.Equals(lhStr);
+                return thisStr.Equals(otherStr);
             }
 
             return false;
